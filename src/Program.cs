@@ -40,9 +40,9 @@ namespace AggregatorPingUtility
                         Console.WriteLine("There was an error opening the connection:{0}",
                                           task.Exception.GetBaseException());
                         LogFile.WriteLog(String.Format("There was an error opening the connection:{0}", task.Exception.GetBaseException()));
-                        connection.Start();
+                        connection.Start().Wait();
                     }
-                    else
+                    // Connected, at the first attempt or at the retry.
                     {
                         Console.WriteLine("Connected");
                         LogFile.WriteLog("Connected");

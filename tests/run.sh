@@ -26,6 +26,10 @@ rm -f "$guid"; serve; run
 check "token written back: matched, file deleted, server left running" 'grep -q "File exist and guid matched." "$log" && [ ! -e "$guid" ] && up'
 stop
 
+rm -f "$guid"; serve --unavailable 1; run
+check "first attempt refused: retried, pinged and matched" 'grep -q "File exist and guid matched." "$log"'
+stop
+
 echo old-token > "$guid"; serve --guidfile "$away"; run
 check "other token in file: logged, server stopped, file deleted" 'grep -q "File exist but not same" "$log" && down && [ ! -e "$guid" ]'
 stop

@@ -9,6 +9,8 @@ var app = WebApplication.Create(args);
 var guidFile = app.Configuration["guidfile"] ?? "/home/Aggregator/GUID.txt";
 Directory.CreateDirectory(Path.GetDirectoryName(guidFile)!);
 var id = Guid.NewGuid().ToString();
+// --unavailable N answers the first N negotiations with 503, as a server that is still starting does.
+var unavailable = int.Parse(app.Configuration["unavailable"] ?? "0");
 
 // The client reads these keys case-sensitively, so they are written as named.
 IResult Json(object value) => Results.Content(JsonSerializer.Serialize(value), "application/json");
@@ -19,6 +21,8 @@ app.Map("{**path}", async (HttpContext context) =>
     var query = context.Request.Query;
     switch (context.Request.Path.Value!.Split('/').Last())
     {
+        case "negotiate" when unavailable-- > 0:
+            return Results.StatusCode(503);
         case "negotiate":
             return Json(new
             {
