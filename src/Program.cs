@@ -9,17 +9,17 @@ namespace AggregatorPingUtility
 {
     internal class Program
     {
-        static string mono = System.Configuration.ConfigurationSettings.AppSettings["serverurl"];
+        static string serverUrl = System.Configuration.ConfigurationSettings.AppSettings["serverurl"];
 
         public static Dictionary<String, String> cameraID = new Dictionary<String, String>();
 
         public string deviceName { get; set; }
 
         /// <summary>
-        /// Static fields initialize in textual order, so mono must stay declared above this line.
+        /// Static fields initialize in textual order, so serverUrl must stay declared above this line.
         /// Otherwise the URL would start from null.
         /// </summary>
-        private static String ServerURI = mono + "/signalr";
+        private static String ServerURI = serverUrl + "/signalr";
 
         public HubConnection Connection { get; set; }
         public IHubProxy HubProxy { get; set; }
