@@ -49,10 +49,10 @@ namespace AggregatorPingUtility
 
                         // A new token on every run means a file left over from an earlier run can
                         // never count as a reply.
-                        String r = Guid.NewGuid().ToString();
-                        Console.WriteLine("GUID " + r);
+                        String token = Guid.NewGuid().ToString();
+                        Console.WriteLine("GUID " + token);
 
-                        myHub.Invoke("SendPingSignal", r);
+                        myHub.Invoke("SendPingSignal", token);
                         Console.WriteLine("sent signal");
 
                         // Gives the server five seconds to write the token into the shared file.
@@ -63,10 +63,10 @@ namespace AggregatorPingUtility
                         if (File.Exists(path)){
                             LogFile.WriteLog("File exist");
                             String guid = File.ReadAllText(path);
-                            LogFile.WriteLog("\"" + guid + "\" : \"" + r + "\"");
+                            LogFile.WriteLog("\"" + guid + "\" : \"" + token + "\"");
                             // This is a substring check, so the file passes if it contains the
                             // token anywhere, even alongside other text.
-                            if (guid.IndexOf(r) < 0)
+                            if (guid.IndexOf(token) < 0)
                             {
                                 LogFile.WriteLog("File exist but not same");
                                 ProcessStartInfo info = new ProcessStartInfo();
