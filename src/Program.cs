@@ -96,8 +96,8 @@ namespace AggregatorPingUtility
             }
             catch (Exception ex)
             {
-                Console.WriteLine(ex.Message.ToString());
-                LogFile.WriteLog(ex.Message.ToString());
+                Console.WriteLine(ex.Message);
+                LogFile.WriteLog(ex.Message);
             }
         }
     }
